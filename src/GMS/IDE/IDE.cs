@@ -17,8 +17,7 @@ namespace SolbeTec {
             try {
                 // On Mono this is where Windows Forms first needs the X display
                 Application.EnableVisualStyles();
-                var window = new Form();
-                window.Text = "GameMaker Studio 2";
+                var window = new MainWindow();
                 window.ClientSize = new Size(_width, _height);
                 PrimaryWindowDetails.Window = window.Handle;
                 Application.Run(window);
