@@ -62,22 +62,22 @@ namespace SolbeTec {
 
             public bool CheckDLLs()
             {
-                string myCompanyNameName = "";
-                string myAppName = "";
+                string myAppDirName = "";
+                string myAppDir = "";
                 try {
                     string programData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-                    myCompanyNameName = "GameMakerStudio2";
-                    myAppName = Path.Combine(programData, myCompanyNameName);
-                    string crashLog = Path.Combine(myAppName, "ui.log");
+                    myAppDirName = "GameMakerStudio2";
+                    myAppDir = Path.Combine(programData, myAppDirName);
+                    string crashLog = Path.Combine(myAppDir, "ui.log");
                 }
                 catch (Exception) {
-                    myAppName = "c:\\programData\\GameMakerStudio2";
+                    myAppDir = "c:\\programData\\GameMakerStudio2";
                 }
 
                 // Load our Native DLL and set up the exception handler
                 string formVersion = System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString();
 
-                SetExceptionHandler(myAppName, myCompanyNameName, formVersion, (int) m_minidumpType);
+                SetExceptionHandler(myAppDir, myAppDirName, formVersion, (int) m_minidumpType);
                 SetExceptionHandlerFormVersion("crash-0.2");
 
                 SetDialogTextStrings("To see what data this report contains, <a href=\"https://www.studio.example/legal/privacy\">click here</a>",
@@ -94,7 +94,7 @@ namespace SolbeTec {
 
                 SetDialogUrls("https://www.studio.example/learn", "https://www.studio.example/legal/privacy");
 
-                string mdQueueFile = System.IO.Path.Combine(myAppName, @"mdqueue.ini");
+                string mdQueueFile = System.IO.Path.Combine(myAppDir, @"mdqueue.ini");
                 ProcessCrashMinidumps(mdQueueFile);
 
                 // Try to get the proper freetype to load
@@ -136,7 +136,7 @@ namespace SolbeTec {
                 }
             }
 
-             public static void DumpLog(string _logfile)
+             public static void DumpLog(string _logText)
             {
                 string tempFile;
                 try
@@ -150,12 +150,12 @@ namespace SolbeTec {
                 try
                 {
                     System.IO.StreamWriter sLog = System.IO.File.CreateText(tempFile);
-                    sLog.Write(_logfile);
+                    sLog.Write(_logText);
                     sLog.Close();
 
                     MessageBox(0, "Fatal Error\nPlease see LOG file for more details\n\n" + tempFile, "Fatal Error", MB_OK | MB_SYSTEM_MODAL);
                 } catch (Exception ) {
-                    MessageBox(0, "Fatal Error: Can not create TEMP log file\n\n  '" + _logfile, "Fatal Error", MB_OK | MB_SYSTEM_MODAL);
+                    MessageBox(0, "Fatal Error: Can not create TEMP log file\n\n  '" + _logText, "Fatal Error", MB_OK | MB_SYSTEM_MODAL);
                 }
             }
 
@@ -180,13 +180,13 @@ namespace SolbeTec {
             {
                 for (int i = 0; i < _main_args.Length; i++)
                 {
-                    string[] test = _main_args[i].Split('=');
+                    string[] argParts = _main_args[i].Split('=');
 
-                    if (test[0] == "--minidump")
+                    if (argParts[0] == "--minidump")
                     {
                         try
                         {
-                            m_minidumpType = test[1] == "full" ? MiniDumpType.kFull : MiniDumpType.kMinimal;
+                            m_minidumpType = argParts[1] == "full" ? MiniDumpType.kFull : MiniDumpType.kMinimal;
                         }
                         catch (IndexOutOfRangeException e)
                         {
