@@ -68,7 +68,6 @@ namespace SolbeTec {
                     string programData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
                     myAppDirName = "GameMakerStudio2";
                     myAppDir = Path.Combine(programData, myAppDirName);
-                    string crashLog = Path.Combine(myAppDir, "ui.log");
                 }
                 catch (Exception) {
                     myAppDir = "c:\\programData\\GameMakerStudio2";
@@ -105,7 +104,7 @@ namespace SolbeTec {
                         return true;
                     } else
                     {
-                        Log.WriteLine(eLog.Error, "unable to load the freetype6.dll - check that x64 VS2012 Visual C++ redistributable is installed properly, see https://www.microsoft.com/en-us/download/details.aspx?id=30679#", new object[] { });
+                        Log.WriteLine(eLog.Error, "unable to load the freetype6.dll - check that x64 VS2012 Visual C++ redistributable is installed properly, see https://www.microsoft.com/en-us/download/details.aspx?id=30679#");
                     }
 
                 } catch (Exception ex) {

@@ -32,7 +32,7 @@ namespace SolbeTec.FileAPI
 
                             _oncomplete(resultslist);
                         } else  if (_onerror != null) {
-                            global::Core.CoreOS.FileAPI.FileError err = result == DialogResult.Cancel ? FileError.Cancelled : FileError.NotExist;
+                            FileError err = result == DialogResult.Cancel ? FileError.Cancelled : FileError.NotExist;
                             _onerror(err, "");
                         }
 
@@ -90,7 +90,7 @@ namespace SolbeTec.FileAPI
                             }
                         }
                         else if (_onerror != null) {
-                            global::Core.CoreOS.FileAPI.FileError err = result == DialogResult.Cancel ? FileError.Cancelled : FileError.NotExist;
+                            FileError err = result == DialogResult.Cancel ? FileError.Cancelled : FileError.NotExist;
                             _onerror(err, "");
                         }
                         NTries=0;
